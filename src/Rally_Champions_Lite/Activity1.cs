@@ -1,10 +1,8 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Graphics;
 using Android;
 using Microsoft.Xna.Framework;
 using Com.Google.Ads;
@@ -49,6 +47,9 @@ namespace Rally_Champions_Lite
             // Initiate a generic request to load it with an ad
             AdRequest adRequest = new AdRequest();
             adView.LoadAd(adRequest);
+
+            interstitial = new InterstitialAd(this, "YOUR_AD_UNIT_ID");
+            interstitial.LoadAd(new AdRequest());
 
 			// The layout must be the content view before Run starts the game loop.
 			this.SetContentView (layout);

@@ -8,8 +8,6 @@ using Car_Engine;
 using Android.OS;
 using Android.App;
 using Android.Content;
-using Android.Runtime;
-using Android.Telephony;
 using System.Threading;
 
 namespace XNA_Car_Game
