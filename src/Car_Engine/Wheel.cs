@@ -12,12 +12,14 @@ namespace Car_Engine
 
     public class Wheel
     {
-        public const float Grip = 1f; // Коэффициент трения шины
-        public const float SlipSpeed = 0.5f; // Скорость скольжения, при которой шина даёт всё сцепление
-        public const float Inertia = 5f; // Момент инерции колеса в воздухе
+        public const float Grip = 1f; // tyre friction coefficient: grip = Grip * DownForce
+        public const float SlipSpeed = 0.5f; // sliding speed (m/s) at which the tyre gives its full grip
+        public const float SpinGrip = 0.9f; // share of the side grip that a spinning (Skid) wheel keeps
+        public const float TorqueSpeed = 20f; // speed (m/s) below which the engine's force stops growing
+        public const float Inertia = 5f; // wheel inertia while in the air
 
-        public Vector3 Position; // Точка крепления подвески при полном ходе, в осях машины
-        public Vector3 Direction = -Vector3.UnitZ; // Направление хода подвески
+        public Vector3 Position; // suspension mount at full extension, car axes
+        public Vector3 Direction = -Vector3.UnitZ; // suspension travel, car axes
         public float R = 0.3f;
         public float Angle, Spin;
         public bool Steering, Drive, Frame;
@@ -29,8 +31,8 @@ namespace Car_Engine
         public float Z;
 
         /// <summary>
-        /// Сила земли на машину в мировых осях: DownForce по нормали, тяга и тормоз вдоль качения,
-        /// боковая сила поперёк; касательная часть ограничена сцеплением Grip * DownForce.
+        /// Force of the ground on the car, world axes: DownForce along the surface normal, drive and brake
+        /// along the rolling direction, a side force across it; the last two share the grip Grip * DownForce.
         /// </summary>
         public Vector3 Update(float _Gas, float _Brake, Vector3 _ContactVelocity, Vector3 _RollingDirection, float _Dt)
         {
@@ -41,24 +43,27 @@ namespace Car_Engine
             float vs = Vector3.Dot(_ContactVelocity, s);
             float grip = Grip * DownForce;
 
-            // Мощность даёт силу P / v; на месте её ограничивает сцепление.
-            float drive = Drive && !Frame ? _Gas / Math.Max(Math.Abs(vf), 1f) : 0;
-            // Тормоз (а каркасная точка - трение) против скорости качения, без разворота на месте.
+            // Power P gives the force P / v; below TorqueSpeed it stays at P / TorqueSpeed (the torque limit)
+            float drive = Drive ? _Gas / Math.Max(Math.Abs(vf), TorqueSpeed) : 0;
+            // Brake against the rolling speed, fading out at rest; a frame point slides with its full grip
             float brake = (Frame ? grip : _Brake) * MathHelper.Clamp(vf / SlipSpeed, -1, 1);
-            Vector2 t = new Vector2(drive - brake, -grip * vs / SlipSpeed);
+            float side = -grip * vs / SlipSpeed;
 
+            // Side force first (a spinning wheel holds less), the rolling force gets the rest of the grip
             Skid = Math.Abs(drive) > grip;
-            SkidTangent = t.Length() > grip;
-            if (SkidTangent)
-                t *= grip / t.Length();
+            float sideGrip = Skid ? SpinGrip * grip : grip;
+            SkidTangent = Math.Abs(side) > sideGrip;
+            side = MathHelper.Clamp(side, -sideGrip, sideGrip);
+            float rollGrip = (float)Math.Sqrt(grip * grip - side * side);
+            float roll = MathHelper.Clamp(drive - brake, -rollGrip, rollGrip);
 
             Spin = vf / R;
             Angle += Spin * _Dt;
-            return n * DownForce + f * t.X + s * t.Y;
+            return n * DownForce + f * roll + s * side;
         }
 
         /// <summary>
-        /// Колесо в воздухе: газ раскручивает ведущее колесо, тормоз останавливает.
+        /// A wheel in the air: gas spins a drive wheel up, the brake stops it.
         /// </summary>
         public void LightUpdate(float _Gas, float _Brake, float _Dt)
         {
@@ -70,7 +75,7 @@ namespace Car_Engine
     }
 
     /// <summary>
-    /// Настройки колеса для файла машины; порядок полей задаёт формат файла.
+    /// A wheel's set-up in a car file; the field order is the file format (bools marshal as 4 bytes).
     /// </summary>
     public struct WheelData
     {
