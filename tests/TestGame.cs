@@ -27,14 +27,15 @@ namespace Tests
     public static class TestHome
     {
         /// <summary>
-        /// Points HOME, where the game saves, at a new empty folder.
+        /// Points HOME at a new empty folder; returns the folder the game saves in.
         /// </summary>
         public static string Use()
         {
             string d = Path.Combine(Path.GetTempPath(), "rally-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(d);
             Environment.SetEnvironmentVariable("HOME", d);
-            return d;
+            // The saves' folder, which Android makes for the app.
+            return Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
         }
     }
 }

@@ -170,14 +170,14 @@ namespace Car_Engine
                 gas = 255;
                 return;
             }
-            if (_Gas < -1)
+            if (_Gas <= -1)
             {
                 gas = 0;
                 return;
             }
             // Maps -1..1 onto 0..255 with 127 as neutral; 0.5 gives 191. Releasing the brake
-            // happens only on this in-range path, so a clamped value above 1 or below -1 leaves
-            // the brake as it was.
+            // happens only on this in-range path, so a clamped value above 1 or at -1 and below
+            // leaves the brake as it was.
             gas = (byte)(127f + _Gas * 128f);
             brake = 0;
         }

@@ -111,6 +111,8 @@ namespace Car_Engine
         {
             Car Car = new Car(CarModel, WheelModel, ReadAll("Car" + _N + ".car"));
             Car.Physics.TractionControl = Options.TractionControl;
+            // One step on the track sets the wheel lists and the drive type that the menus show.
+            Car.Physics.Update(Track, 1 / 60f);
             RaceCars.Add(Car);
             return Car;
         }

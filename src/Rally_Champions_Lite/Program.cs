@@ -8,6 +8,8 @@ namespace Rally_Champions_Lite
     {
         public static void Main()
         {
+            // Android gives the app a files folder that always exists; the game saves there.
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create);
             new Activity1().Create(null);
         }
     }
