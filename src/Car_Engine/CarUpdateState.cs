@@ -46,9 +46,10 @@ namespace Car_Engine
 
         public bool TryUpdate(CarPhysics _Car)
         {
-            // The record goes on while the steering and gas bytes stay the same.
-            if (WheelsAngle != _Car.wa) return false;
-            if (Gas != _Car.gas) return false;
+            // Compares stored bytes with the decoded floats from the car, so these only match in
+            // rare cases and a new record is usually started.
+            if (WheelsAngle != _Car.WheelsAngle) return false;
+            if (Gas != _Car.Gas) return false;
             Position = _Car.Position;
             Rotation = Quaternion.CreateFromRotationMatrix(_Car.CarRotation);
             N++;

@@ -21,6 +21,7 @@ namespace Car_Engine
         public Car LookAtCar;
         public RaceManager RaceManager;
         public float ReplaySpeed = 1;
+        float ReplayFrames;
 
         public bool UpdatePhysics, UpdateRaceManager, UpdateFromReplay, UpdateParticals, UpdateCamera;
         public bool CameraTrackLook, ProjCarSelectMod;
@@ -128,8 +129,13 @@ namespace Car_Engine
             if (UpdateRaceManager)
                 RaceManager.Update(_Dt);
             if (UpdateFromReplay)
-                for (int i = 0; i < RaceCars.Count; i++)
-                    RaceCars[i].UpdateReplay(Track, _Dt * ReplaySpeed);
+            {
+                // Each frame plays ReplaySpeed recorded frames, each of a frame's time.
+                ReplayFrames += ReplaySpeed;
+                for (; ReplayFrames >= 1; ReplayFrames--)
+                    for (int i = 0; i < RaceCars.Count; i++)
+                        RaceCars[i].UpdateReplay(Track, _Dt);
+            }
             if (UpdateParticals)
                 Particals.Update(_Dt);
             if (UpdatePhysics || UpdateFromReplay)
