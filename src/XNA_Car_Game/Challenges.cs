@@ -25,10 +25,10 @@ namespace XNA_Car_Game
     {
         public List<Challenge> LChallenges = new List<Challenge>
         {
-            new Challenge(0, 0, 1, 60, true),
-            new Challenge(0, 1, 1, 60, false),
-            new Challenge(1, 0, 1, 90, true),
-            new Challenge(1, 1, 2, 180, false)
+            new Challenge(0, 0, 1, 16, true),
+            new Challenge(0, 1, 1, 16, false),
+            new Challenge(1, 0, 1, 38, true),
+            new Challenge(1, 1, 2, 80, false)
         };
     }
 }
