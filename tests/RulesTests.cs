@@ -69,6 +69,7 @@ public class RulesTests
             (true, false, new[] { 2, 0, 1, 2, 0 }, new[] { 0, 1, 1, 1, 2 }, (4, 2, 1, 4)),
             (false, false, new[] { 1, 0, 2, 1, 0 }, new[] { 0, 1, 1, 1, 2 }, (4, 2, 2, 4)),
             (true, true, new[] { 2, 0, 1, 2 }, new[] { 0, 0, 0, 1 }, (1, 1, 0, 3)),
+            (false, true, new[] { 1, 0, 2 }, new[] { 0, 1, 1 }, (1, 1, 1, 2)),
         })
         {
             Car c = new(null, null);
@@ -144,9 +145,8 @@ public class RulesTests
         Assert.True(l.Load());
         Assert.Equal((2000, 3), (l.Money, l.ChallengeOpen));
         Assert.Equal(s.MapTimes, l.MapTimes);
-        // Load appends to the defaults: 0 comes twice
-        Assert.Equal(new byte[] { 0, 1 }, l.MapOpen.Distinct());
-        Assert.Equal(new byte[] { 0, 1 }, l.CarOpen.Distinct());
+        Assert.Equal(new byte[] { 0, 1 }, l.MapOpen);
+        Assert.Equal(new byte[] { 0, 1 }, l.CarOpen);
     }
 
     [Fact]
@@ -285,6 +285,12 @@ public class RulesTests
             Near(A.Points[Point].Gas, c.Physics.Gas);
             Near(A.Points[Point].Brake, c.Physics.Brake);
         }
+        // Straight at the point, where the dot rounds to just above 1
+        A.CurrentPoint = 0;
+        c.Physics.Position2D = new Vector2(8, 2);
+        c.Physics.CarDirection = new Vector3(1, 4, 0);
+        A.Update(c);
+        Near(0, c.Physics.WheelsAngle);
 
         AutopilotMovePoint Hi = new(Vector2.Zero, 50, 2, -1), Lo = new(Vector2.Zero, 0.1f, -2, 3);
         Hi.Recovery();
@@ -369,6 +375,14 @@ public class RulesTests
         c.UpdateReplay(t, Dt);
         Assert.Same(c.State.CarStates.First, c.State.ReplayState);
         Assert.True(p.Position.X < 10);
+
+        // Recording: only the brake changes where gas and wheels compare equal, and a record starts
+        CarRaceState s = new();
+        (p.gas, p.wa, p.brake) = ((byte)0, (byte)0, (byte)0);
+        s.Update(c, p.Position, p.Position, t, Dt);
+        (p.gas, p.wa, p.brake) = ((byte)127, (byte)127, (byte)255);
+        s.Update(c, p.Position, p.Position, t, Dt);
+        Assert.Equal(new byte[] { 0, 255 }, s.CarStates.Select(r => r.Brake));
     }
 
     [Fact]
@@ -426,6 +440,9 @@ public class RulesTests
             Assert.Equal(On ? Color.White : Color.Black, Render(G, () => R.Draw(At32(150), t, V, P))[Mid]);
         }
         Assert.Equal(new Color(57, 210, 123), Render(G, () => R.Draw(At32(2), t, V, P))[Mid]);
+        // More of each than the 1000 quads that the arrays hold
+        O.MapObjects = true;
+        Render(G, () => R.Draw(Enumerable.Range(0, 2002).SelectMany(i => At32(i % 2 == 0 ? 150 : 1)).ToList(), t, V, P));
 
         // Dust: on the ground, half faded at half its life
         Particals D = new();

@@ -97,10 +97,11 @@ namespace Car_Engine
                 // sprite's width axis.
                 var left = new Vector2(-dir.Y, dir.X);
                 // Types above 100 are drawn as trees, only when the MapObjects option is on. All
-                // other types are coloured flags, which are always drawn.
+                // other types are coloured flags, which are always drawn. Each kind stops at the
+                // 1000 quads that its array holds.
                 if (o.T > 100)
                 {
-                    if (this.Options.MapObjects)
+                    if (this.Options.MapObjects && ti * 6 < VertexPT.Length)
                     {
                         scale = new Vector3(3, 3, 10);
                         // The quad's base is at ground height and its top is scale.Z above it. Its
@@ -114,7 +115,7 @@ namespace Car_Engine
                         ti++;
                     }
                 }
-                else
+                else if (fi * 6 < VertexPCT.Length)
                 {
                     int in2 = o.T;
                     // Type 2 is folded into type 1, so both share one flag colour.
@@ -219,7 +220,7 @@ namespace Car_Engine
             //выделяем под этот массив необходимое количество памяти, чтобы туда сохранить нашу структуру
             IntPtr ptr = Marshal.AllocHGlobal(size);
             //сохраняем нашу структуру в выделенную память
-            Marshal.StructureToPtr(_Struct, ptr, true);
+            Marshal.StructureToPtr(_Struct, ptr, false);
             //копируем весь массив в управляемый массив arrBytes
             Marshal.Copy(ptr, arrBytes, 0, size);
             //освобождаем выделенную под нашу структуру память

@@ -84,6 +84,9 @@ namespace Car_Engine
             // product picks the side. Example: Wto (0,1) and CeDir (1,0) give acos(0) = pi/2, and
             // the sign of 0*0 + 1*1 is +1, so the result is +pi/2.
             float Angle = (float)Math.Acos(Vector2.Dot(Wto, CeDir)) * Math.Sign(-Wto.X * CeDir.Y + Wto.Y * CeDir.X);
+            // Heading straight at the point, the dot can round just above 1 and Acos gives NaN.
+            if (float.IsNaN(Angle))
+                Angle = 0;
 
             _Car.Physics.WheelsAngle = Angle;
 

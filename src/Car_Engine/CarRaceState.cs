@@ -74,12 +74,13 @@ namespace Car_Engine
                     }
                 }
                 // Point-to-point mode keeps no wrap during the run; after the final checkpoint it
-                // resets to 0 and raises both events together.
+                // wraps as a lap would (to 0, or to the last one in reverse) and raises both
+                // events together.
                 if (NoLaps)
                 {
-                    if (Checkpoint == _Track.Checkpoints.Count)
+                    if (Checkpoint == _Track.Checkpoints.Count || Checkpoint == -1)
                     {
-                        Checkpoint = 0;
+                        Checkpoint = TrackForward ? 0 : _Track.Checkpoints.Count - 1;
                         Lap++;
                         if (CheckpointEvent != null) CheckpointEvent();
                         if (LapEvent != null)
@@ -102,9 +103,9 @@ namespace Car_Engine
             IntPtr I = Marshal.AllocHGlobal(objsize);
             for (int i = 0; i < cua.Length; i++)
             {
-                // The buffer is reused for every element; freeing the old one each time matches
-                // how StructureToPtr is used here.
-                Marshal.StructureToPtr(cua[i], I, true);
+                // The buffer is reused for every element; it starts as fresh memory, so nothing in
+                // it is freed first.
+                Marshal.StructureToPtr(cua[i], I, false);
                 Marshal.Copy(I, arr, 0, objsize);
                 Buffer.BlockCopy(arr, 0, Data, i * objsize, objsize);
             }

@@ -50,6 +50,8 @@ namespace Car_Engine
             // rare cases and a new record is usually started.
             if (WheelsAngle != _Car.WheelsAngle) return false;
             if (Gas != _Car.Gas) return false;
+            // Brake and the aids are kept as they are, so any change in them starts a new record.
+            if (Brake != _Car.brake || ABS != _Car.ABS || TractionControl != (_Car.TractionControl && !_Car.TractionControl_Disable)) return false;
             Position = _Car.Position;
             Rotation = Quaternion.CreateFromRotationMatrix(_Car.CarRotation);
             N++;

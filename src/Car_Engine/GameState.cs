@@ -70,18 +70,18 @@ namespace Car_Engine
 		public bool Load()
 		{
 			// The block order here must match Save exactly: money, maps, time count, one block per
-			// time, cars, challenge. Appending to the lists assumes they still hold only the
-			// defaults from the constructor.
+			// time, cars, challenge. The saved lists take the place of the constructor's
+			// defaults.
 			string p = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 			string f = Path.Combine(p, "game.rgg");
 			if (File.Exists(f)) {
 				List<byte[]> l = ListArrayFromArray(File.ReadAllBytes(f));
 				Money = BitConverter.ToInt32(l[0], 0);
-				MapOpen.AddRange(l[1]);
+				MapOpen = new List<byte>(l[1]);
 				int c2 = BitConverter.ToInt32(l[2], 0);
 				for (int i = 0; i < c2; i ++)
 					MapTimes.Add((MapTime)StructManager.ArrayToStruct(l[3 + i], typeof(MapTime)));
-				CarOpen.AddRange(l[3 + c2]);
+				CarOpen = new List<byte>(l[3 + c2]);
 				ChallengeOpen = BitConverter.ToInt32(l[4 + c2], 0);
 				return true;
 			}

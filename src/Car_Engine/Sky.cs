@@ -35,11 +35,11 @@ namespace Car_Engine
 			// The gradient is moved up as the view tilts, and the Min keeps it from being pushed
 			// below the top edge.
 			SpriteBatch.Draw(Gradient, new Rectangle(0, Math.Min((int)(_View.Forward.Z * GraphicsDevice.Viewport.Height), 0), GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height),
-			                 new Rectangle(0, 0, Sun.Width, Sun.Height), Color.White);
+			                 new Rectangle(0, 0, Gradient.Width, Gradient.Height), Color.White);
 			// The sun is drawn only when it is in front of the camera, since negative Z is forward
 			// in view space. The halo fades as it nears the edge of the view.
 			if (SunPosition.Z < 0) {
-				SpriteBatch.Draw(Sun_Oriol, Position, new Rectangle(0, 0, Sun.Width, Sun.Height), Color.Lerp(_Track.Options.SunColor, Color.Red, 0.2f) * 0.7f * Math.Min(-SunPosition.Z, 1), 0, new Vector2(Sun_Oriol.Width, Sun_Oriol.Height) / 2, new Vector2(40, 20), SpriteEffects.None, 0);
+				SpriteBatch.Draw(Sun_Oriol, Position, new Rectangle(0, 0, Sun_Oriol.Width, Sun_Oriol.Height), Color.Lerp(_Track.Options.SunColor, Color.Red, 0.2f) * 0.7f * Math.Min(-SunPosition.Z, 1), 0, new Vector2(Sun_Oriol.Width, Sun_Oriol.Height) / 2, new Vector2(40, 20), SpriteEffects.None, 0);
 				SpriteBatch.Draw(Sun, Position, new Rectangle(0, 0, Sun.Width, Sun.Height), _Track.Options.SunColor, 0, new Vector2(Sun.Width, Sun.Height) / 2, 2, SpriteEffects.None, 0);
 			}
 			SpriteBatch.End();
