@@ -43,14 +43,6 @@ namespace XNA_Car_Game
             IsMouseVisible = true;
         }
 
-        /// <summary>
-        /// The activity the game runs in, for the store intents.
-        /// </summary>
-        public Android.App.Activity Activity2
-        {
-            get { return Game.Activity; }
-        }
-
         protected override void LoadContent()
         {
             SpriteBatch = new SpriteBatch(GraphicsDevice);

@@ -123,7 +123,7 @@ namespace XNA_Car_Game
             // an Android view intent.
             B.ClickLeftEvent += delegate(GUIElement _e) { Intent i = new Intent(Intent.ActionView); 
                                                         i.SetData(Android.Net.Uri.Parse("market://details?id=" + "YOUR_FULL_VERSION_PACKAGE_ID"));
-                                                        Game.Activity2.StartActivity(i); };
+                                                        Game1.Activity.StartActivity(i); };
             GE.Add(B);
 
             Game.MenuState = 0;
@@ -433,7 +433,7 @@ namespace XNA_Car_Game
             // The package id is appended to the market details URI.
             B.ClickLeftEvent += delegate(GUIElement _e) { Intent i = new Intent(Intent.ActionView);
                                                         i.SetData(Android.Net.Uri.Parse("market://details?id=" + "YOUR_FULL_VERSION_PACKAGE_ID"));
-                                                        Game.Activity2.StartActivity(i); };
+                                                        Game1.Activity.StartActivity(i); };
             Gui.MainElement.Add(B);
 
             Game.MenuState = 12;
