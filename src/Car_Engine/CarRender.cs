@@ -29,45 +29,41 @@ namespace Car_Engine
         {
             BasicEffect Effect = _CarEffect;
 
-            Vector2 Position = new Vector2(_Car.Position.X, _Car.Position.Y);
-
-            float HCar = _Car.Position.Z;
-
             foreach (ModelMesh _mesh in CarModel.Meshes)
             {
                 foreach (ModelMeshPart AModelMeshPart in _mesh.MeshParts)
                 {
                     // The cast throws if a part's effect is not a BasicEffect.
                     Effect = (BasicEffect)AModelMeshPart.Effect;
-                    float Pro1 = 0;
-                    if (Pro1 > 1) { Pro1 = 1; }
+                    float GroundLight = 0;
+                    if (GroundLight > 1) { GroundLight = 1; }
 
-                    float Pro2 = 1;
-                    if (Pro2 > 1) { Pro2 = 1; }
+                    float SunLight = 1;
+                    if (SunLight > 1) { SunLight = 1; }
 
-                    // Pro1 and Pro2 are constants here, so light 0 is always on at full strength
-                    // and light 2 always off.
-                    if (Pro2 > 0)
+                    // GroundLight and SunLight are constants here, so light 0 is always on at full
+                    // strength and light 2 always off.
+                    if (SunLight > 0)
                     {
                         Effect.DirectionalLight0.Enabled = true;
 
                         // Light points opposite (1,-1,1); the vector is not normalized here.
                         Effect.DirectionalLight0.Direction = -new Vector3(1,-1,1);
 
-                        Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2;
-                        Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2;
+                        Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight;
+                        Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight;
                     }
                     else
                     {
                         Effect.DirectionalLight0.Enabled = false;
                     }
 
-                    if (Pro1 > 0)
+                    if (GroundLight > 0)
                     {
                         Effect.DirectionalLight2.Enabled = true;
                         Effect.DirectionalLight2.Direction = Vector3.UnitZ;
-                        Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * Pro1;
-                        Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * Pro1;
+                        Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * GroundLight;
+                        Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * GroundLight;
                     }
                     else
                     {
@@ -89,32 +85,32 @@ namespace Car_Engine
                 {
                     Effect = (BasicEffect)AModelMeshPart.Effect;                  
 
-                    float Pro1 = 0;
-                    if (Pro1 > 1) { Pro1 = 1; }
+                    float GroundLight = 0;
+                    if (GroundLight > 1) { GroundLight = 1; }
 
-                    float Pro2 = 1;
-                    if (Pro2 > 1) { Pro2 = 1; }
+                    float SunLight = 1;
+                    if (SunLight > 1) { SunLight = 1; }
 
-                    if (Pro2 > 0)
+                    if (SunLight > 0)
                     {
                         Effect.DirectionalLight0.Enabled = true;
 
                         Effect.DirectionalLight0.Direction = -new Vector3(1, -1, 1);
 
-                        Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2;
-                        Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2;
+                        Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight;
+                        Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight;
                     }
                     else
                     {
                         Effect.DirectionalLight0.Enabled = false;
                     }
 
-                    if (Pro1 > 0)
+                    if (GroundLight > 0)
                     {
                         Effect.DirectionalLight2.Enabled = true;
                         Effect.DirectionalLight2.Direction = Vector3.UnitZ;
-                        Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * Pro1;
-                        Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * Pro1;
+                        Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * GroundLight;
+                        Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * GroundLight;
                     }
                     else
                     {
@@ -129,7 +125,7 @@ namespace Car_Engine
             }
 
             {
-                Matrix World, World1;
+                Matrix World, WheelWorld;
                 {
                     World = CarBaseMatrix * _Car.CarWorld;
 
@@ -138,7 +134,7 @@ namespace Car_Engine
                         {
                             for (int i = 0; i < _Car.Wheels.Count; i++)
                             {
-                                World1 = WheelBaseMatrix;
+                                WheelWorld = WheelBaseMatrix;
 
                                 Matrix CarMat;   
 
@@ -156,28 +152,28 @@ namespace Car_Engine
                                 // Wheels with negative Y sit on the other side, so the model is
                                 // mirrored in Y to face outward.
                                 if(_Car.Wheels[i].Position.Y < 0)
-                                    World1 *= Matrix.CreateScale(new Vector3(1,-1,1));
+                                    WheelWorld *= Matrix.CreateScale(new Vector3(1,-1,1));
 
                                 // Frame wheels get a fixed 0.2 scale and skip spin and offset.
                                 if (_Car.Wheels[i].Frame)
                                 {
-                                    World1 *= Matrix.CreateScale(0.2f);
+                                    WheelWorld *= Matrix.CreateScale(0.2f);
                                 }
                                 else
                                 {
                                     // Matrix products apply left to right: scale by radius R, spin
                                     // by Angle about Y, then offset by -Direction * R, before the
                                     // car's rotation and position.
-                                    World1 *= Matrix.CreateScale(_Car.Wheels[i].R);
-                                    World1 *= Matrix.CreateRotationY(_Car.Wheels[i].Angle);
-                                    World1 *= Matrix.CreateTranslation(-_Car.Wheels[i].Direction * (_Car.Wheels[i].R));
+                                    WheelWorld *= Matrix.CreateScale(_Car.Wheels[i].R);
+                                    WheelWorld *= Matrix.CreateRotationY(_Car.Wheels[i].Angle);
+                                    WheelWorld *= Matrix.CreateTranslation(-_Car.Wheels[i].Direction * (_Car.Wheels[i].R));
                                 }
 
-                                World1 *= CarMat;
+                                WheelWorld *= CarMat;
                                 // Translation comes last so the wheel is rotated about its own
                                 // centre before being moved to its place on the car.
-                                World1 *= Matrix.CreateTranslation(_Car.GetWheelPosition3D(i));
-                                WheelModel.Draw(World1, _View, _Proj);
+                                WheelWorld *= Matrix.CreateTranslation(_Car.GetWheelPosition3D(i));
+                                WheelModel.Draw(WheelWorld, _View, _Proj);
                             }
                         }
                     }
@@ -211,47 +207,47 @@ namespace Car_Engine
                  foreach (ModelMeshPart AModelMeshPart in _mesh.MeshParts)
                  {
                      Effect = (BasicEffect)AModelMeshPart.Effect;
-                     // Pro1 is the ground height minus car height plus two, capped at 1; e.g.
-                     // Heigh 3, HCar 2.5 gives 2.5, capped to 1.
-                     float Pro1 = (Heigh - HCar) / 1f + 2;
-                     if (Pro1 > 1) { Pro1 = 1; }
+                     // GroundLight is the ground height minus car height plus two, capped at 1;
+                     // e.g. Heigh 3, HCar 2.5 gives 2.5, capped to 1.
+                     float GroundLight = (Heigh - HCar) / 1f + 2;
+                     if (GroundLight > 1) { GroundLight = 1; }
 
-                     // Pro2 is the car's height above the shadow level plus one, capped at 1; e.g.
-                     // HCar 5, Shadow 5.5 gives 0.5, half sunlight.
-                     float Pro2 = (HCar - Shadow) / 1f +1;
-                     if (Pro2 > 1) { Pro2 = 1; }
+                     // SunLight is the car's height above the shadow level plus one, capped at 1;
+                     // e.g. HCar 5, Shadow 5.5 gives 0.5, half sunlight.
+                     float SunLight = (HCar - Shadow) / 1f +1;
+                     if (SunLight > 1) { SunLight = 1; }
 
-                     // Pro1 is forced negative, so the green light 2 is always switched off
-                     // whatever the height gap.
-                     Pro1 = -1;
+                     // GroundLight is forced negative, so the green light 2 is always switched
+                     // off whatever the height gap.
+                     GroundLight = -1;
 
-                     // Pro2 never drops to zero or below, so sunlight stays enabled; deep in
-                     // shadow it is only dimmed to 0.001 of full.
-                     if(Pro2 <= 0)
+                     // SunLight never drops to zero or below, so sunlight stays enabled; deep
+                     // in shadow it is only dimmed to 0.001 of full.
+                     if(SunLight <= 0)
                      {
-                         Pro2 = .001f;
+                         SunLight = .001f;
                      }
-                     if (Pro2 > 0)
+                     if (SunLight > 0)
                      {
                          Effect.DirectionalLight0.Enabled = true;
                          Effect.DirectionalLight0.Direction = -_Track.Options.SunPosition;
 
-                         // Specular is five times the diffuse strength; at Pro2 = 1 diffuse is (1,
-                         // 0.78, 0.39) * 0.5 and specular that times 5.
-                         Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2 * 5;
-                         Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2;
+                         // Specular is five times the diffuse strength; at SunLight = 1 diffuse is
+                         // (1, 0.78, 0.39) * 0.5 and specular that times 5.
+                         Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight * 5;
+                         Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight;
                      }
                      else
                      {
                          Effect.DirectionalLight0.Enabled = false;
                      }
                      
-                     if (Pro1 > 0)
+                     if (GroundLight > 0)
                      {
                          Effect.DirectionalLight2.Enabled = true;
                          Effect.DirectionalLight2.Direction = Vector3.UnitZ;
-                         Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * Pro1;
-                         Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * Pro1;
+                         Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * GroundLight;
+                         Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * GroundLight;
                      }
                      else
                      {
@@ -281,38 +277,38 @@ namespace Car_Engine
                 {
                     Effect = (BasicEffect)AModelMeshPart.Effect;
 
-                    float Pro1 = (Heigh - HCar) / 1f + 2;
-                    if (Pro1 > 1) { Pro1 = 1; }
+                    float GroundLight = (Heigh - HCar) / 1f + 2;
+                    if (GroundLight > 1) { GroundLight = 1; }
 
-                    float Pro2 = (HCar - Shadow) / 1f + 1;
-                    if (Pro2 > 1) { Pro2 = 1; }
+                    float SunLight = (HCar - Shadow) / 1f + 1;
+                    if (SunLight > 1) { SunLight = 1; }
 
-                    Pro1 = -1;
+                    GroundLight = -1;
 
-                    if(Pro2 <= 0)
+                    if(SunLight <= 0)
                     {
-                        Pro2 = .001f;
+                        SunLight = .001f;
                     }
-                    if (Pro2 > 0)
+                    if (SunLight > 0)
                     {
                         Effect.DirectionalLight0.Enabled = true;
 
                         Effect.DirectionalLight0.Direction = -_Track.Options.SunPosition;
 
-                        Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2 * 5;
-                        Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * Pro2;
+                        Effect.DirectionalLight0.SpecularColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight * 5;
+                        Effect.DirectionalLight0.DiffuseColor = new Color(255, 200, 100).ToVector3() * .5f * SunLight;
                     }
                     else
                     {
                         Effect.DirectionalLight0.Enabled = false;
                     }
 
-                    if (Pro1 > 0)
+                    if (GroundLight > 0)
                     {
                         Effect.DirectionalLight2.Enabled = true;
                         Effect.DirectionalLight2.Direction = Vector3.UnitZ;
-                        Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * Pro1;
-                        Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * Pro1;
+                        Effect.DirectionalLight2.SpecularColor = Color.Green.ToVector3() * .1f * GroundLight;
+                        Effect.DirectionalLight2.DiffuseColor = Color.Green.ToVector3() * .1f * GroundLight;
                     }
                     else
                     {
@@ -327,7 +323,7 @@ namespace Car_Engine
             }
 
             {
-                Matrix World1;
+                Matrix WheelWorld;
                 {
                     {                        
                         {
@@ -335,8 +331,8 @@ namespace Car_Engine
                             {
                                 // Worlds[0] is the body, so wheel i uses Worlds[i + 1]; Worlds
                                 // needs at least WWheels.Count + 1 entries.
-                                World1 = WheelBaseMatrix * _Car.Worlds[i + 1];
-                                WheelModel.Draw(World1, _View, _Proj);
+                                WheelWorld = WheelBaseMatrix * _Car.Worlds[i + 1];
+                                WheelModel.Draw(WheelWorld, _View, _Proj);
                             }
                         }
                     }
