@@ -202,7 +202,7 @@ namespace Car_Engine
 
         public bool TractionControl_Disable = false;
 
-        public int Drive = 0; // 0 - Full, 1 - Front, 2 - Rear
+        public int Drive = (int)CarDrive.FourWheels; // 0 - Full, 1 - Front, 2 - Rear
 
         public long LastUpdateTime;
 
@@ -217,15 +217,16 @@ namespace Car_Engine
             WheelsCount = 0;
             SteeringWheelsCount = 0;
             DriveWheelsCount = 0;
-            Drive = 0;
+            Drive = (int)CarDrive.FourWheels;
             for (int I = 0; I < Wheels.Count; I++)
             {
                 if (!Wheels[I].Frame)
                 {
                     WheelsCount++;
                     if (Wheels[I].Position.X > 0 && !Wheels[I].Drive)
-                        Drive = 2; if (Wheels[I].Position.X < 0 && !Wheels[I].Drive)
-                        Drive = 1;
+                        Drive = (int)CarDrive.RearWheelsTC;
+                    if (Wheels[I].Position.X < 0 && !Wheels[I].Drive)
+                        Drive = (int)CarDrive.FrontWheels;
                 }
                 if (Wheels[I].Steering)
                     SteeringWheelsCount++;
@@ -262,12 +263,12 @@ namespace Car_Engine
                 // negation is stored as the suspension direction.
                 Vector3 wd = Vector3.Transform(Wheels[I].Direction, CarRotation);
                 Wheels[I].WheelSuspensionDirection = -wd;
-                Vector3 p11 = GetWheelPosition3DSuspension(I);
-                Vector3 start = p11;
-                float heigh = _Track.GetHeigh(new Vector2(p11.X, p11.Y));
+                Vector3 probe = GetWheelPosition3DSuspension(I);
+                Vector3 start = probe;
+                float heigh = _Track.GetHeigh(new Vector2(probe.X, probe.Y));
 
                 // Нет столкновения
-                if (p11.Z > heigh)
+                if (probe.Z > heigh)
                 {
                     Wheels[I].DownForce = 0;
                     Wheels[I].Fly = true;
@@ -277,23 +278,23 @@ namespace Car_Engine
                 }
 
                 // Столкновение
-                int i1 = 1, k1 = -1;
+                int divider = 1, sign = -1;
                 int max = 1000;
-                heigh = _Track.GetHeigh(new Vector2(p11.X, p11.Y));
+                heigh = _Track.GetHeigh(new Vector2(probe.X, probe.Y));
                 do
                 {
-                    p11 += k1 * wd * H / i1;
-                    i1 *= 2;
-                    heigh = _Track.GetHeigh(new Vector2(p11.X, p11.Y));
-                    if (p11.Z > heigh) k1 = 1; else k1 = -1;
+                    probe += sign * wd * H / divider;
+                    divider *= 2;
+                    heigh = _Track.GetHeigh(new Vector2(probe.X, probe.Y));
+                    if (probe.Z > heigh) sign = 1; else sign = -1;
                 }
-                while (i1 < max);
+                while (divider < max);
 
-                Vector3 end = new Vector3(p11.X, p11.Y, heigh);
+                Vector3 end = new Vector3(probe.X, probe.Y, heigh);
                 // На самом деле определение колесу нормали не нужно,
                 // он может быть приближен к обычному кругу
 
-                Wheels[I].SurfaceNormal = _Track.GetNormal(new Vector2(p11.X, p11.Y));
+                Wheels[I].SurfaceNormal = _Track.GetNormal(new Vector2(probe.X, probe.Y));
                 // Предварительное отсечение
                 if (Vector3.Dot(Wheels[I].SurfaceNormal, wd) > 0)
                 {
@@ -351,7 +352,7 @@ namespace Car_Engine
 
             // Обновляем массив столкновений
             UpdateWheelParams(_Track, _Dt);
-            float gas1, brake1;
+            float wheelGas, wheelBrake;
 
             Vector3 F = new Vector3(0, 0, -M * G);
             Vector3 MT = Vector3.Zero;
@@ -362,21 +363,21 @@ namespace Car_Engine
             {
                 // 735.5 converts the power figure from metric horsepower to watts; the result is
                 // split equally across drive wheels.
-                gas1 = Gas * EnginePower * 735.5f / (float)DriveWheelsc;
-                brake1 = Brake * 4000.0f;
-                if (Wheels[i].Skid && TractionControl && !TractionControl_Disable) gas1 = 0;
-                if (Wheels[i].SkidTangent && ABS) brake1 = 0;
+                wheelGas = Gas * EnginePower * 735.5f / DriveWheelsc;
+                wheelBrake = Brake * 4000.0f;
+                if (Wheels[i].Skid && TractionControl && !TractionControl_Disable) wheelGas = 0;
+                if (Wheels[i].SkidTangent && ABS) wheelBrake = 0;
                 if (Wheels[i].Drive)
                 {
                     // egas slowly follows the requested throttle fraction, moving only 0.1% of the
                     // gap per drive wheel per step.
-                    egas = MathHelper.Lerp(egas, (gas1 / (EnginePower * 735.5f)) * (float)DriveWheelsc, 0.001f);
+                    egas = MathHelper.Lerp(egas, (wheelGas / (EnginePower * 735.5f)) * DriveWheelsc, 0.001f);
                 }
                 // Airborne wheels still spin up or brake, but they add no force or torque to the
                 // body.
                 if (Wheels[i].Fly)
                 {
-                    Wheels[i].LightUpdate(gas1, brake1, _Dt);
+                    Wheels[i].LightUpdate(wheelGas, wheelBrake, _Dt);
                     continue;
                 }
                 Vector3 P = Vector3.Transform(Wheels[i].Position, CarRotation);
@@ -384,7 +385,7 @@ namespace Car_Engine
                 // Contact-point velocity is the body velocity plus the rotation at the wheel's
                 // offset, so yaw and roll produce side slip.
                 Vector3 WVR = Vector3.Cross(W, P);
-                Vector3 LV = Velocity + WVR; ;
+                Vector3 LV = Velocity + WVR;
 
                 Vector3 RD = Vector3.Zero;
 
@@ -392,7 +393,7 @@ namespace Car_Engine
                     RD = WheelDirection;
                 else
                     RD = CarDirection;
-                Vector3 R = Wheels[i].Update(gas1, brake1, LV, RD, _Dt);
+                Vector3 R = Wheels[i].Update(wheelGas, wheelBrake, LV, RD, _Dt);
                 F += R;
                 Vector3 BFART = Vector3.Transform(Wheels[i].Position - Wheels[i].Direction * Wheels[i].Suspension, CarRotation);
                 BFA += Vector3.Cross(BFART, R);
@@ -488,16 +489,14 @@ namespace Car_Engine
             Matrix m = CarRotation * Matrix.CreateTranslation(Position); // Общая матрица
             // Returns the contact end of the suspension; GetWheelPosition3DSuspension below
             // returns the unloaded mount point.
-            Vector3 p2 = Vector3.Transform(Wheels[_I].Position
-                                            - Wheels[_I].Direction * Wheels[_I].Suspension, m);
-            return p2;
+            return Vector3.Transform(Wheels[_I].Position
+                                     - Wheels[_I].Direction * Wheels[_I].Suspension, m);
         }
 
         public Vector3 GetWheelPosition3DSuspension(int _I)
         {
             Matrix m = CarRotation * Matrix.CreateTranslation(Position); // Общая матрица
-            Vector3 p2 = Vector3.Transform(Wheels[_I].Position, m);
-            return p2;
+            return Vector3.Transform(Wheels[_I].Position, m);
         }
 
         public float GetWheelAngle(int _I)
