@@ -345,8 +345,7 @@ namespace Car_Engine
             Engine = _Engine;
             int w;
             int h;
-            Viewport View = GraphicsDevice.Viewport;
-            w = View.Width;
+            w = GraphicsDevice.Viewport.Width;
             h = GraphicsDevice.Viewport.Height;
             // The constructor sets layouts 0 to 2. UpdateRectanges, which also knows layout 3,
             // runs again on every Update, so the rectangles follow viewport and option changes.
@@ -385,8 +384,7 @@ namespace Car_Engine
         {
             int w;
             int h;
-            Viewport View = GraphicsDevice.Viewport;
-            w = View.Width;
+            w = GraphicsDevice.Viewport.Width;
             h = GraphicsDevice.Viewport.Height;
             switch (ControlMetod)
             {
@@ -457,7 +455,7 @@ namespace Car_Engine
                 {
                     if (WheelDeltaMove)
                     {
-                        Microsoft.Xna.Framework.Input.Touch.TouchLocation PrevLocation = new Microsoft.Xna.Framework.Input.Touch.TouchLocation();
+                        Microsoft.Xna.Framework.Input.Touch.TouchLocation PrevLocation;
                         if (Touch.State == Microsoft.Xna.Framework.Input.Touch.TouchLocationState.Moved)
                             if (Touch.TryGetPreviousLocation(out PrevLocation))
                                 NewWheel += ((PrevLocation.Position.X - Touch.Position.X)) / (WheelsAnalogRec.Width);
@@ -474,11 +472,11 @@ namespace Car_Engine
 
             // A pressed mouse button overrides the touch results. Its steering value is assigned,
             // not added.
-            Microsoft.Xna.Framework.Input.MouseState TouchCollection = Microsoft.Xna.Framework.Input.Mouse.GetState();
-            if (TouchCollection.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
+            Microsoft.Xna.Framework.Input.MouseState MouseState = Microsoft.Xna.Framework.Input.Mouse.GetState();
+            if (MouseState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
             {
-                int X = TouchCollection.X;
-                int Y = TouchCollection.Y;
+                int X = MouseState.X;
+                int Y = MouseState.Y;
                 if (GasAnalogRec.Contains(X, Y) && GasAnalogEnable)
                 {
                     NewGas = 1f + ((GasAnalogRec.Y - Y) * 1f / GasAnalogRec.Height);

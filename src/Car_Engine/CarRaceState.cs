@@ -95,10 +95,9 @@ namespace Car_Engine
             CarUpdateState[] cua = CarStates.ToArray();
             // Reading the first element fails when no states are recorded. Records are laid out
             // back to back at their marshalled size.
-            int CarSize = Marshal.SizeOf(cua[0]);
-            int Size = CarSize * cua.Length;
-            byte[] Data = new byte[Size];
             int objsize = Marshal.SizeOf(cua[0]);
+            int Size = objsize * cua.Length;
+            byte[] Data = new byte[Size];
             byte[] arr = new byte[objsize];
             IntPtr I = Marshal.AllocHGlobal(objsize);
             for (int i = 0; i < cua.Length; i++)
@@ -127,11 +126,9 @@ namespace Car_Engine
 
         private static object ArrayToStruct(byte[] _Data, int _Start, int _Count, Type _Type)
         {
-            object obj = new object();
-            int size = _Count;
-            IntPtr i = Marshal.AllocHGlobal(size);
-            Marshal.Copy(_Data, _Start, i, size);
-            obj = Marshal.PtrToStructure(i, _Type);
+            IntPtr i = Marshal.AllocHGlobal(_Count);
+            Marshal.Copy(_Data, _Start, i, _Count);
+            object obj = Marshal.PtrToStructure(i, _Type);
             Marshal.FreeHGlobal(i);
             return obj;
         }

@@ -78,11 +78,11 @@ namespace Car_Engine
 				List<byte[]> l = ListArrayFromArray(File.ReadAllBytes(f));
 				Money = BitConverter.ToInt32(l[0], 0);
 				MapOpen = new List<byte>(l[1]);
-				int c2 = BitConverter.ToInt32(l[2], 0);
-				for (int i = 0; i < c2; i ++)
+				int c = BitConverter.ToInt32(l[2], 0);
+				for (int i = 0; i < c; i ++)
 					MapTimes.Add((MapTime)StructManager.ArrayToStruct(l[3 + i], typeof(MapTime)));
-				CarOpen = new List<byte>(l[3 + c2]);
-				ChallengeOpen = BitConverter.ToInt32(l[4 + c2], 0);
+				CarOpen = new List<byte>(l[3 + c]);
+				ChallengeOpen = BitConverter.ToInt32(l[4 + c], 0);
 				return true;
 			}
 			return false;

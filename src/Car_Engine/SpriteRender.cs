@@ -117,13 +117,13 @@ namespace Car_Engine
                 }
                 else if (fi * 6 < VertexPCT.Length)
                 {
-                    int in2 = o.T;
+                    int type = o.T;
                     // Type 2 is folded into type 1, so both share one flag colour.
-                    if (in2 == 2)
-                        in2 = 1;
+                    if (type == 2)
+                        type = 1;
                     // Each type gets a fixed pseudo-random colour. For example, type 1 gives
                     // (12345%256, 1234%256, 123) = (57, 210, 123).
-                    Color c = new Color(in2 * 12345 % 256, in2 * 1234 % 256, in2 * 123 % 256);
+                    Color c = new Color(type * 12345 % 256, type * 1234 % 256, type * 123 % 256);
                     scale = new Vector3(3, 3, 22);
                     VertexPCT[fi * 6].Position = new Vector3(-left, 0) * scale + pos;
                     VertexPCT[fi * 6 + 1].Position = new Vector3(left, 0) * scale + pos;
@@ -237,14 +237,12 @@ namespace Car_Engine
 
         public static object ArrayToStruct(byte[] _Data, int _Start, int _Count, Type _Type)
         {
-            object obj = new object();
             //обратное выделение памяти
-            int size = _Count;
             // _Count bytes from _Start are copied into unmanaged memory. They must cover the
             // marshalled size of _Type, or PtrToStructure reads beyond the copied data.
-            IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.Copy(_Data, _Start, ptr, size);
-            obj = Marshal.PtrToStructure(ptr, _Type);
+            IntPtr ptr = Marshal.AllocHGlobal(_Count);
+            Marshal.Copy(_Data, _Start, ptr, _Count);
+            object obj = Marshal.PtrToStructure(ptr, _Type);
             // The temporary buffer is freed right after the structure is built, because the
             // returned object no longer depends on it.
             Marshal.FreeHGlobal(ptr);

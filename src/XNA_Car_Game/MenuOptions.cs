@@ -136,11 +136,10 @@ namespace XNA_Car_Game
 
             Button B;
 
-            // Builds a grid of two rows of seven buttons: j runs from 1 to 2 while i stays at 3.
-            // That gives 14 challenge slots numbered 0 to 13, left to right and then top to
-            // bottom.
+            // Builds a grid of two rows of seven buttons: j runs from 1 to 2. That gives 14
+            // challenge slots numbered 0 to 13, left to right and then top to bottom.
             int n = 0;
-            for (int i = 3, j = 1; j < i; j++)
+            for (int j = 1; j < 3; j++)
             {
                 for (int m = 0; m < 7; m++)
                 {
@@ -148,7 +147,7 @@ namespace XNA_Car_Game
                     // Each cell is 1/7 of the screen wide and 1/3 high. The button is inset by a
                     // quarter of the cell width and by 1/9 vertically. For example, column 0 of
                     // row 1 sits at x = 1/28, about 0.036, and y = 1/9 + 1/3, about 0.444.
-                    B.Rectangle.Position = new Vector2(1f / (4f * 7f) + m / (float)7f, 1f / (3f * 3f) + j / (float)3f);
+                    B.Rectangle.Position = new Vector2(1f / (4f * 7f) + m / 7f, 1f / (3f * 3f) + j / 3f);
                     B.Rectangle.Size = new Vector2(1f / (2f * 7f), 1f / (2f * (3f + 1f)));
                     B.Resizer.Resizeble = false;
                     B.Mover.Moveble = false;
@@ -1890,7 +1889,7 @@ namespace XNA_Car_Game
             {
                 // Challenges take their lap count and direction from the challenge data.
                 Engine.RaceManager = new RaceManager(Game.Car, Game.Challenges.LChallenges[Game.SelectChallenge].Laps, Game.Challenges.LChallenges[Game.SelectChallenge].Forward, Engine);
-                Engine.RaceManager.RaceEnd += new RaceManager.RaceEvent(Game.RaceEnd);
+                Engine.RaceManager.RaceEnd += Game.RaceEnd;
             }
 
             if (Game.RaceMod == 2)
@@ -1898,7 +1897,7 @@ namespace XNA_Car_Game
                 // Single races take their lap count from the track state and always run in the
                 // forward direction.
                 Engine.RaceManager = new RaceManager(Game.Car, Engine.Tracks.TracksState[Game.SelectTrack].Laps, true, Engine);
-                Engine.RaceManager.RaceEnd += new RaceManager.RaceEvent(Game.RaceEnd);
+                Engine.RaceManager.RaceEnd += Game.RaceEnd;
             }
 
             CreateRaceMenu();
