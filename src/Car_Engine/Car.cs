@@ -138,7 +138,7 @@ namespace Car_Engine
         /// Frame counter inside the current replay node. It starts at 1 to match the N comparison
         /// below.
         /// </summary>
-        int ReplayState = 1;
+        int ReplayFrame = 1;
         public void UpdateReplay(Track _Track, float _Dt)
         {
             if (State.ReplayState == null)
@@ -165,16 +165,16 @@ namespace Car_Engine
             // position and rotation, so drift cannot build up. Example N = 3: frames 1 and 2
             // simulate, frame 3 simulates then snaps. The counter then reaches 4 > 3, so playback
             // moves to the next node and the counter resets to 1.
-            if (State.ReplayState.Value.N == ReplayState)
+            if (State.ReplayState.Value.N == ReplayFrame)
             {
                 Physics.CarRotation = Matrix.CreateFromQuaternion(State.ReplayState.Value.Rotation);
                 Physics.Position = State.ReplayState.Value.Position;
             }
-            ReplayState++;
-            if (State.ReplayState.Value.N < ReplayState)
+            ReplayFrame++;
+            if (State.ReplayState.Value.N < ReplayFrame)
             {
                 State.ReplayState = State.ReplayState.Next;
-                ReplayState = 1;
+                ReplayFrame = 1;
             }
         }
 

@@ -99,16 +99,16 @@ namespace Car_Engine
             int Size = objsize * cua.Length;
             byte[] Data = new byte[Size];
             byte[] arr = new byte[objsize];
-            IntPtr I = Marshal.AllocHGlobal(objsize);
+            IntPtr ptr = Marshal.AllocHGlobal(objsize);
             for (int i = 0; i < cua.Length; i++)
             {
                 // The buffer is reused for every element; it starts as fresh memory, so nothing in
                 // it is freed first.
-                Marshal.StructureToPtr(cua[i], I, false);
-                Marshal.Copy(I, arr, 0, objsize);
+                Marshal.StructureToPtr(cua[i], ptr, false);
+                Marshal.Copy(ptr, arr, 0, objsize);
                 Buffer.BlockCopy(arr, 0, Data, i * objsize, objsize);
             }
-            Marshal.FreeHGlobal(I);
+            Marshal.FreeHGlobal(ptr);
             return Data;
         }
 
@@ -126,10 +126,10 @@ namespace Car_Engine
 
         private static object ArrayToStruct(byte[] _Data, int _Start, int _Count, Type _Type)
         {
-            IntPtr i = Marshal.AllocHGlobal(_Count);
-            Marshal.Copy(_Data, _Start, i, _Count);
-            object obj = Marshal.PtrToStructure(i, _Type);
-            Marshal.FreeHGlobal(i);
+            IntPtr ptr = Marshal.AllocHGlobal(_Count);
+            Marshal.Copy(_Data, _Start, ptr, _Count);
+            object obj = Marshal.PtrToStructure(ptr, _Type);
+            Marshal.FreeHGlobal(ptr);
             return obj;
         }
     }
