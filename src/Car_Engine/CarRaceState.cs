@@ -120,17 +120,8 @@ namespace Car_Engine
             // read past the end.
             for (int i = 0; i < _Data.Length; i += Size)
             {
-                CarStates.AddLast((CarUpdateState)ArrayToStruct(_Data, i, Size, typeof(CarUpdateState)));
+                CarStates.AddLast((CarUpdateState)StructManager.ArrayToStruct(_Data, i, Size, typeof(CarUpdateState)));
             }
-        }
-
-        private static object ArrayToStruct(byte[] _Data, int _Start, int _Count, Type _Type)
-        {
-            IntPtr ptr = Marshal.AllocHGlobal(_Count);
-            Marshal.Copy(_Data, _Start, ptr, _Count);
-            object obj = Marshal.PtrToStructure(ptr, _Type);
-            Marshal.FreeHGlobal(ptr);
-            return obj;
         }
     }
 }
